@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class WaypointTrigger : MonoBehaviour {
+	public int m_Index=0;	
+}
