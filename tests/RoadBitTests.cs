@@ -144,6 +144,11 @@ public class RoadBitTests
 		Assert.Equal(4 * 8, road.leftPostBottoms.Count);
 		for (int k = 0; k < 4; k++)
 			Near(new Vector3(0f, -1f, road.spineSegs[2 * k + 1].z), Centre(road.leftPostBottoms.Skip(8 * k).Take(4)));
+
+		// an offset equal to the spacing is brought back within it
+		road.middleSupportOffset = 2;
+		road.updateAll();
+		Assert.Equal(4 * 8, road.leftPostBottoms.Count);
 	}
 
 	static Vector3 Centre(IEnumerable<Vector3> corners) => corners.Aggregate(Vector3.zero, (s, c) => s + c) * 0.25f;
@@ -191,6 +196,11 @@ public class RoadBitTests
 		road.updateAll();
 		Assert.Equal(4, road.myLights.Count);
 		Assert.All(road.myLights, light => Assert.Equal("roadLight_blank", light.name));
+
+		// spacing one with the default offset one puts a light at every spine point
+		road.lightsSpacing = 1;
+		road.updateAll();
+		Assert.Equal(9, road.myLights.Count);
 	}
 
 	[Fact]
@@ -284,6 +294,13 @@ public class RoadBitTests
 		c.updateIDs();
 		Assert.Equal(new[] { 0, 1, 2 }, roads.Select(r => r.myID));
 		Assert.Equal(new[] { "section0", "rd_RoadSection_1", "rd_RoadSection_2" }, roads.Select(r => r.name));
+
+		// from the middle of the chain, the sections after it are numbered too
+		c.myID = 0;
+		c.name = "section2";
+		b.updateIDs();
+		Assert.Equal(new[] { 0, 1, 2 }, roads.Select(r => r.myID));
+		Assert.Equal("rd_RoadSection_2", c.name);
 	}
 
 	[Fact]

@@ -301,6 +301,11 @@ public class RoadBit : MonoBehaviour
 	public void updateIDs()
 	{
 		RoadBit lowestRoad=findLowest(this);
+		for(RoadBit road=nextRoad;road!=null && road.myID!=-1;road=road.nextRoad)
+		{
+			// Following roads are renumbered too
+			road.myID=-1;
+		}
 		Debug.Log ("First road in chain = "+lowestRoad);
 		lowestRoad.myID=0;
 		lowestRoad.getIDFromPrevious();
@@ -1314,9 +1319,9 @@ public class RoadBit : MonoBehaviour
 				{
 					middleSupportSpacing=1;
 				}
-				if(middleSupportOffset>middleSupportSpacing)
+				if(middleSupportOffset>=middleSupportSpacing)
 				{
-					middleSupportOffset=middleSupportSpacing;
+					middleSupportOffset=middleSupportSpacing-1;
 				}
 				
 				if((i%middleSupportSpacing) == middleSupportOffset)
@@ -1352,9 +1357,9 @@ public class RoadBit : MonoBehaviour
 				{
 					lightsSpacing=1;
 				}
-				if(lightsOffset>lightsSpacing)
+				if(lightsOffset>=lightsSpacing)
 				{
-					lightsOffset=lightsSpacing;
+					lightsOffset=lightsSpacing-1;
 				}
 				
 				if((i%lightsSpacing) == lightsOffset)
@@ -1413,9 +1418,9 @@ public class RoadBit : MonoBehaviour
 				{
 					lightsSpacing=1;
 				}
-				if(lightsOffset>lightsSpacing)
+				if(lightsOffset>=lightsSpacing)
 				{
-					lightsOffset=lightsSpacing;
+					lightsOffset=lightsSpacing-1;
 				}
 				
 				if((i%lightsSpacing) == lightsOffset)
