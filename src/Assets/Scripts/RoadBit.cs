@@ -2312,14 +2312,14 @@ public class RoadBit : MonoBehaviour
 		if(useSideCollider)
 		{
 			Mesh sideMesh = new Mesh();
-			int mumVertsSide = ((spineSegs.Count-1)*4*8)+16;
+			int numVertsSide = ((spineSegs.Count-1)*4*8)+16;
 			int numIndicesSide = ((spineSegs.Count-1)*2*3*8)+24;
 			tii=0;
 			tl=0;
 			tis=0;
 			
-			Vector3[] sideVert=new Vector3[mumVertsSide];
-			Vector2[] sideUVs=new Vector2[mumVertsSide];
+			Vector3[] sideVert=new Vector3[numVertsSide];
+			Vector2[] sideUVs=new Vector2[numVertsSide];
 			int[] sideIndices = new int[numIndicesSide];
 			
 			int a_=tl;
