@@ -92,13 +92,6 @@ namespace UnityEngine
 			var m = new Num.Matrix4x4(r.X, r.Y, r.Z, 0f, u.X, u.Y, u.Z, 0f, f.X, f.Y, f.Z, 0f, 0f, 0f, 0f, 1f);
 			return From(Num.Quaternion.Normalize(Num.Quaternion.CreateFromRotationMatrix(m)));
 		}
-
-		public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
-		{
-			Num.Vector3 a = Num.Vector3.Normalize(fromDirection.N), b = Num.Vector3.Normalize(toDirection.N);
-			Num.Vector3 c = Num.Vector3.Cross(a, b);
-			return From(Num.Quaternion.Normalize(new Num.Quaternion(c, 1f + Num.Vector3.Dot(a, b))));
-		}
 	}
 
 	public static class Mathf

@@ -214,8 +214,6 @@ public class RoadBit : MonoBehaviour
 	public int middleSupportSpacing = 2;
 	public int middleSupportOffset = 1;
 	
-	int numMiddleSupports = 0;
-	
 	public float middleSupportHeight = 1f;
 	
 	public float middleSupportWidth = 0.2f;
@@ -288,8 +286,6 @@ public class RoadBit : MonoBehaviour
 	int currentNumLights=-1;
 	
 	int currentLight=0;
-	
-	int lastLight=0;
 	
 	[HideInInspector]
 	public List<GameObject> myLights=new List<GameObject>();
@@ -970,7 +966,6 @@ public class RoadBit : MonoBehaviour
 			vertPush=0f;
 		}
 				
-		bool rotatePrev=false;
 		Vector3 nextPoint = Vector3.zero;
 		if(i==0)
 		{
@@ -988,8 +983,6 @@ public class RoadBit : MonoBehaviour
 			nextPoint = tempTransform.position;
 		}else
 		{
-			rotatePrev=true;
-			
 			int prevIndex = i-1;
 			if(i==0)
 			{
@@ -1056,7 +1049,6 @@ public class RoadBit : MonoBehaviour
 			}else
 			{
 				
-				Quaternion rightToUp = Quaternion.FromToRotation(Vector3.right,Vector3.up);
 				Quaternion newRot = Quaternion.LookRotation(finalPoint-nextPoint, tempTransform.up);
 				myLights[currentLight].transform.rotation = newRot;
 				
@@ -1575,11 +1567,7 @@ public class RoadBit : MonoBehaviour
 			m.name="road_"+timestamp;
 		}
 		
-		int e=numLeftSegs+1+numRightSegs;
-		
-		e = numLeftGroundSegs + numLeftBorderSegs + numLeftSegs + numLeftCarriageSegs +1+numRightCarriageSegs + numRightSegs + numRightBorderSegs + numRightGroundSegs;
-		
-		int stages = spineSegs.Count;
+		int e = numLeftGroundSegs + numLeftBorderSegs + numLeftSegs + numLeftCarriageSegs +1+numRightCarriageSegs + numRightSegs + numRightBorderSegs + numRightGroundSegs;
 		
 		int numStrips=(e-1)*(spineSegs.Count-1);
 		
