@@ -24,8 +24,8 @@ public class RoadUVs : MonoBehaviour {
 		int vertIndex=UVIndex;
 		int	subGridIndex=(int)inType;
 		
-		float umin=((float)(subGridIndex%3))*0.3332f;
-		float	vmin=((float)(subGridIndex/3))*0.3332f;
+		float umin=(subGridIndex%3)*0.3332f;
+		float	vmin=(subGridIndex/3)*0.3332f;
 		float	umax=umin+0.3332f;
 		float	vmax=vmin+0.3332f;
 			

@@ -639,7 +639,7 @@ public class RoadBit : MonoBehaviour
 		
 		for(int i=0;i<(lengthSegs+1);i++)
 		{
-			float diff=(float)i/(float)lengthSegs;
+			float diff=(float)i/lengthSegs;
 			Vector3 nextPoint=currentBezier.GetPointAtTime(diff)-startPos;
 			spineSegs.Add(nextPoint);
 		}
@@ -670,7 +670,7 @@ public class RoadBit : MonoBehaviour
 		
 		float total=lengthSegs;
 		
-		float fracEnd = (float)i / total;
+		float fracEnd = i / total;
 		
 		if(fracEnd>1f)
 		{
@@ -844,11 +844,11 @@ public class RoadBit : MonoBehaviour
 		if(overPush==6 || overPush == 7) // tunnel outer
 		{
 			
-			float part = (float)line/(float)numTunnelSegments;
+			float part = (float)line/numTunnelSegments;
 			float radians = part * Mathf.PI * 2;
 			if(tunnelHasFlatTop)
 			{
-				radians+=(1f/(float)numTunnelSegments)*Mathf.PI*2f*0.5f;
+				radians+=(1f/numTunnelSegments)*Mathf.PI*2f*0.5f;
 			}
 			float xC = Mathf.Cos(radians);
 			float yC = Mathf.Sin(radians);
